@@ -1,0 +1,14 @@
+namespace HMI.Controls
+{
+	using System;
+
+	public class Probe3DEventArgs : EventArgs
+	{
+		public View3D.Point3D Point { get; }
+		
+		public Probe3DEventArgs(View3D.Point3D point)
+		{
+			Point = point;
+		}
+	}
+}

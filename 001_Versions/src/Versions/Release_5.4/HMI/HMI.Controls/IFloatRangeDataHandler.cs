@@ -1,0 +1,7 @@
+namespace HMI.Controls
+{
+    public interface IFloatRangeDataHandler
+    {
+        void SetData(float value1, float value2);
+    }
+}

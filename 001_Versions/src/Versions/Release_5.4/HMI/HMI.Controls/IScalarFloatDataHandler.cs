@@ -1,0 +1,7 @@
+namespace HMI.Controls
+{
+    public interface IScalarFloatDataHandler
+    {
+        void SetData(float value);
+    }
+}

@@ -1,0 +1,4 @@
+namespace HMI.Controls
+{
+    public delegate void ImageMouseEventHandler(object sender, ImageMouseEventArgs e);
+}

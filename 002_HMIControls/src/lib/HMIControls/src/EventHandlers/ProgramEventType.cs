@@ -1,0 +1,10 @@
+namespace HMI
+{
+    public enum ProgramEventType
+    {
+        ApplicationLoad,
+        ApplicationClosing,
+        ProgramStart,
+        ProgramStop
+    }
+}
