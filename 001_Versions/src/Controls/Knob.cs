@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using HMI.Controls;
-using Avl.Net.TS;
 
 namespace HMI.Controls
 {
@@ -150,7 +149,7 @@ namespace HMI.Controls
 		[Category("Data")]
 		[Browsable(true)]
 		[LocalizedDescription("Knob.ValueDesc")]
-		[HMIPortProperty(HMIPortDirection.OutputOnCreate)]
+		[HMIPortProperty(HMIPortDirection.Output)]
 		[HMIStatePort]
 		public decimal Value
 		{
@@ -255,7 +254,7 @@ namespace HMI.Controls
 		[Category("Behavior")]
 		[Browsable(true)]
 		[LocalizedDescription("Knob.MinimumDesc")]
-		[HMIPortProperty(HMIPortDirection.InputOnStart)]
+		[HMIPortProperty(HMIPortDirection.Input)]
 		public decimal Minimum
 		{
 			get
@@ -313,7 +312,7 @@ namespace HMI.Controls
 		[Category("Behavior")]
 		[Browsable(true)]
 		[LocalizedDescription("Knob.MaximumDesc")]
-		[HMIPortProperty(HMIPortDirection.InputOnStart)]
+		[HMIPortProperty(HMIPortDirection.Input)]
 		public decimal Maximum
 		{
 			get

@@ -83,7 +83,7 @@ namespace HMI.Controls
 		/// <summary>Gets or sets the control value.</summary>
 
 		[HMIBrowsable(true)]
-		[HMIPortProperty(HMIPortDirection.InputOutput)]
+		[HMIPortProperty(HMIPortDirection.Input | HMIPortDirection.Output)]
 		[HMIStatePort]
 		[Category("Data")]
 		[DefaultValue(false)]
@@ -113,7 +113,7 @@ namespace HMI.Controls
 		/// <summary>Gets or sets the control enabled state.</summary>
 
 		[HMIBrowsable(true)]
-		[HMIPortProperty(HMIPortDirection.In)]
+		[HMIPortProperty(HMIPortDirection.Input)]
 		public bool Enabled
 		{
 			get

@@ -91,7 +91,7 @@ namespace HMI.Controls
 
 		#region Properties
 		[Browsable(true), HMIBrowsable(true)]
-		[HMIPortProperty(HMIPortDirection.In), DesignerSerializationVisibility(DesignerSerializationVisibility.Visible), Category("Data"), LocalizedDescription("PassFailIndicator.ValueDesc")]
+		[HMIPortProperty(HMIPortDirection.Input), DesignerSerializationVisibility(DesignerSerializationVisibility.Visible), Category("Data"), LocalizedDescription("PassFailIndicator.ValueDesc")]
 		public bool? Value
 		{
 			get
@@ -119,7 +119,7 @@ namespace HMI.Controls
 		}
 
 		[Browsable(true), HMIBrowsable(true)]
-		[HMIPortProperty(HMIPortDirection.In)]
+		[HMIPortProperty(HMIPortDirection.Input)]
 		public bool Enabled
 		{
 			get

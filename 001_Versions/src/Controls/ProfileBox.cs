@@ -108,13 +108,13 @@ namespace HMI.Controls
         [Category("Property Changed")]
         [Browsable(true)]
         [HMIBrowsable(false)]
-        [HMIPortProperty(HMIPortDirection.Out)]
+        [HMIPortProperty(HMIPortDirection.Output)]
         public event EventHandler VerticalAxisMinChanged;
 
         [Category("Property Changed")]
         [Browsable(true)]
         [HMIBrowsable(false)]
-        [HMIPortProperty(HMIPortDirection.Out)]
+        [HMIPortProperty(HMIPortDirection.Output)]
         public event EventHandler VerticalAxisMaxChanged;
 
         /// <summary>
@@ -1560,7 +1560,7 @@ namespace HMI.Controls
 
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        [HMIPortProperty(HMIPortDirection.In)]
+        [HMIPortProperty(HMIPortDirection.Input)]
         [LocalizedDescription("ProfileBox.DataDesc")]
         public ProfileBoxDataSlot Data1
         {
@@ -1580,7 +1580,7 @@ namespace HMI.Controls
 
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        [HMIPortProperty(HMIPortDirection.In)]
+        [HMIPortProperty(HMIPortDirection.Input)]
         [LocalizedDescription("ProfileBox.DataDesc")]
         public ProfileBoxDataSlot Data2
         {
@@ -1600,7 +1600,7 @@ namespace HMI.Controls
 
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        [HMIPortProperty(HMIPortDirection.In)]
+        [HMIPortProperty(HMIPortDirection.Input)]
         [LocalizedDescription("ProfileBox.DataDesc")]
         public ProfileBoxDataSlot Data3
         {
@@ -1620,7 +1620,7 @@ namespace HMI.Controls
 
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        [HMIPortProperty(HMIPortDirection.In)]
+        [HMIPortProperty(HMIPortDirection.Input)]
         [LocalizedDescription("ProfileBox.DataDesc")]
         public ProfileBoxDataSlot Data4
         {
@@ -1640,7 +1640,7 @@ namespace HMI.Controls
 
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        [HMIPortProperty(HMIPortDirection.In | HMIPortDirection.Out)]
+        [HMIPortProperty(HMIPortDirection.Input | HMIPortDirection.Output)]
         [LocalizedDescription("ProfileBox.DataDesc")]
         public ProfileBoxDataSlot Data5
         {
@@ -1660,7 +1660,7 @@ namespace HMI.Controls
 
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        [HMIPortProperty(HMIPortDirection.In | HMIPortDirection.Out)]
+        [HMIPortProperty(HMIPortDirection.Input | HMIPortDirection.Output)]
         [LocalizedDescription("ProfileBox.DataDesc")]
         public ProfileBoxDataSlot Data6
         {
@@ -1680,7 +1680,7 @@ namespace HMI.Controls
 
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        [HMIPortProperty(HMIPortDirection.In | HMIPortDirection.Out)]
+        [HMIPortProperty(HMIPortDirection.Input | HMIPortDirection.Output)]
         [LocalizedDescription("ProfileBox.DataDesc")]
         public ProfileBoxDataSlot Data7
         {
@@ -1700,7 +1700,7 @@ namespace HMI.Controls
 
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        [HMIPortProperty(HMIPortDirection.In | HMIPortDirection.Out)]
+        [HMIPortProperty(HMIPortDirection.Input | HMIPortDirection.Output)]
         [LocalizedDescription("ProfileBox.DataDesc")]
         public ProfileBoxDataSlot Data8
         {

@@ -1333,7 +1333,7 @@ namespace HMI.Controls
         [Browsable(true)]
         [HMIBrowsable(true)]
         [DefaultValue(true)]
-        [HMIPortProperty(HMIPortDirection.ALL)]
+        [HMIPortProperty(HMIPortDirection.Input | HMIPortDirection.Output)]
         [Category("Appearance")]
         [LocalizedDescriptionAttribute("View3DBox.EnableAntiAliasingDesc")]
         public bool EnableAntiAliasing
@@ -1371,7 +1371,7 @@ namespace HMI.Controls
         [DefaultValue(false)]
         [Category("Behavior")]
         [Description("When set to true activates the point coordinates probe tool and shows point coordinates near the cursor.")]
-        [HMIPortProperty(HMIPortDirection.ReadWrite)]
+        [HMIPortProperty(HMIPortDirection.Input | HMIPortDirection.Output)]
         public bool ProbeActive
         {
             get { return probeActive; }
@@ -1388,7 +1388,7 @@ namespace HMI.Controls
         }
 
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        [HMIPortProperty(HMIPortDirection.Read)]
+        [HMIPortProperty(HMIPortDirection.Output)]
         [Description("Returns coordinates of currently probed point when the mouse probe tool is active and visible.")]
         public View3D.Point3D? ProbePoint
         {
@@ -1450,28 +1450,28 @@ namespace HMI.Controls
 
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        [HMIPortProperty(HMIPortDirection.Write)]
+        [HMIPortProperty(HMIPortDirection.Input)]
         [AmrType("View3DData", IsNillable = true)]
         [Description("5th primitive to be shown in the scene.")]
         public DataItem Data5 { get { return dataItems[4]; } }
 
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        [HMIPortProperty(HMIPortDirection.Write)]
+        [HMIPortProperty(HMIPortDirection.Input)]
         [AmrType("View3DData", IsNillable = true)]
         [Description("6th primitive to be shown in the scene.")]
         public DataItem Data6 { get { return dataItems[5]; } }
 
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        [HMIPortProperty(HMIPortDirection.Write)]
+        [HMIPortProperty(HMIPortDirection.Input)]
         [AmrType("View3DData", IsNillable = true)]
         [Description("7th primitive to be shown in the scene.")]
         public DataItem Data7 { get { return dataItems[6]; } }
 
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        [HMIPortProperty(HMIPortDirection.Write)]
+        [HMIPortProperty(HMIPortDirection.Input)]
         [AmrType("View3DData", IsNillable = true)]
         [Description("8th primitive to be shown in the scene.")]
         public DataItem Data8 { get { return dataItems[7]; } }

@@ -1,6 +1,7 @@
 namespace HMI.Controls
 {
 	using System;
+	using View3D = AvlNet.View3D;
 
 	public class Probe3DEventArgs : EventArgs
 	{

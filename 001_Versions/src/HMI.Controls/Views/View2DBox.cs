@@ -30,7 +30,7 @@ namespace HMI.Controls
 		[HMIBrowsable(true)]
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		[Category("Data")]
-		[HMIPortProperty(HMIPortDirection.ConfigIn, SortingOrder=12)]
+		[HMIPortProperty(HMIPortDirection.HiddenInput, SortingOrder=12)]
 		[DefaultValue(typeof(Color), "#18a8fe")]
 		[Description("Display color of the 1st primitive.")]
 		public Color Data1Color
@@ -43,7 +43,7 @@ namespace HMI.Controls
 		[HMIBrowsable(true)]
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		[Category("Data")]
-		[HMIPortProperty(HMIPortDirection.ConfigIn, SortingOrder=22)]
+		[HMIPortProperty(HMIPortDirection.HiddenInput, SortingOrder=22)]
 		[DefaultValue(typeof(Color), "#ff8b17")]
 		[Description("Display color of the 2nd primitive.")]
 		public Color Data2Color
@@ -56,7 +56,7 @@ namespace HMI.Controls
 		[HMIBrowsable(true)]
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		[Category("Data")]
-		[HMIPortProperty(HMIPortDirection.ConfigIn, SortingOrder=32)]
+		[HMIPortProperty(HMIPortDirection.HiddenInput, SortingOrder=32)]
 		[DefaultValue(typeof(Color), "#00bb2f")]
 		[Description("Display color of the 3rd primitive.")]
 		public Color Data3Color
@@ -69,7 +69,7 @@ namespace HMI.Controls
 		[HMIBrowsable(true)]
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		[Category("Data")]
-		[HMIPortProperty(HMIPortDirection.ConfigIn, SortingOrder=42)]
+		[HMIPortProperty(HMIPortDirection.HiddenInput, SortingOrder=42)]
 		[DefaultValue(typeof(Color), "#c26af2")]
 		[Description("Display color of the 4th primitive.")]
 		public Color Data4Color
@@ -82,7 +82,7 @@ namespace HMI.Controls
 		[HMIBrowsable(true)]
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		[Category("Data")]
-		[HMIPortProperty(HMIPortDirection.ConfigIn, SortingOrder=52)]
+		[HMIPortProperty(HMIPortDirection.HiddenInput, SortingOrder=52)]
 		[DefaultValue(typeof(Color), "#8affff")]
 		[Description("Display color of the 5th primitive.")]
 		public Color Data5Color
@@ -95,7 +95,7 @@ namespace HMI.Controls
 		[HMIBrowsable(true)]
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		[Category("Data")]
-		[HMIPortProperty(HMIPortDirection.ConfigIn, SortingOrder=62)]
+		[HMIPortProperty(HMIPortDirection.HiddenInput, SortingOrder=62)]
 		[DefaultValue(typeof(Color), "#ff5e5e")]
 		[Description("Display color of the 6th primitive.")]
 		public Color Data6Color
@@ -108,7 +108,7 @@ namespace HMI.Controls
 		[HMIBrowsable(true)]
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		[Category("Data")]
-		[HMIPortProperty(HMIPortDirection.ConfigIn, SortingOrder=72)]
+		[HMIPortProperty(HMIPortDirection.HiddenInput, SortingOrder=72)]
 		[DefaultValue(typeof(Color), "#f2d60d")]
 		[Description("Display color of the 7th primitive.")]
 		public Color Data7Color
@@ -121,7 +121,7 @@ namespace HMI.Controls
 		[HMIBrowsable(true)]
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		[Category("Data")]
-		[HMIPortProperty(HMIPortDirection.ConfigIn, SortingOrder=82)]
+		[HMIPortProperty(HMIPortDirection.HiddenInput, SortingOrder=82)]
 		[DefaultValue(typeof(Color), "#4e28ff")]
 		[Description("Display color of the 8th primitive.")]
 		public Color Data8Color
@@ -134,7 +134,7 @@ namespace HMI.Controls
 		[HMIBrowsable(true)]
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		[Category("Data")]
-		[HMIPortProperty(HMIPortDirection.ConfigIn, SortingOrder=92)]
+		[HMIPortProperty(HMIPortDirection.HiddenInput, SortingOrder=92)]
 		[DefaultValue(typeof(Color), "#c7833f")]
 		[Description("Display color of the 9th primitive.")]
 		public Color Data9Color
@@ -147,7 +147,7 @@ namespace HMI.Controls
 		[HMIBrowsable(true)]
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		[Category("Data")]
-		[HMIPortProperty(HMIPortDirection.ConfigIn, SortingOrder=102)]
+		[HMIPortProperty(HMIPortDirection.HiddenInput, SortingOrder=102)]
 		[DefaultValue(typeof(Color), "#66ffa7")]
 		[Description("Display color of the 10th primitive.")]
 		public Color Data10Color
@@ -160,7 +160,7 @@ namespace HMI.Controls
 		[HMIBrowsable(true)]
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		[Category("Data")]
-		[HMIPortProperty(HMIPortDirection.ConfigIn, SortingOrder=112)]
+		[HMIPortProperty(HMIPortDirection.HiddenInput, SortingOrder=112)]
 		[DefaultValue(typeof(Color), "#910f0f")]
 		[Description("Display color of the 11th primitive.")]
 		public Color Data11Color
@@ -173,7 +173,7 @@ namespace HMI.Controls
 		[HMIBrowsable(true)]
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		[Category("Data")]
-		[HMIPortProperty(HMIPortDirection.ConfigIn, SortingOrder=122)]
+		[HMIPortProperty(HMIPortDirection.HiddenInput, SortingOrder=122)]
 		[DefaultValue(typeof(Color), "#fe00ff")]
 		[Description("Display color of the 12th primitive.")]
 		public Color Data12Color
@@ -186,7 +186,7 @@ namespace HMI.Controls
 		[HMIBrowsable(true)]
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		[Category("Data")]
-		[HMIPortProperty(HMIPortDirection.ConfigIn, SortingOrder=132)]
+		[HMIPortProperty(HMIPortDirection.HiddenInput, SortingOrder=132)]
 		[DefaultValue(typeof(Color), "#00bfa8")]
 		[Description("Display color of the 13th primitive.")]
 		public Color Data13Color
@@ -199,7 +199,7 @@ namespace HMI.Controls
 		[HMIBrowsable(true)]
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		[Category("Data")]
-		[HMIPortProperty(HMIPortDirection.ConfigIn, SortingOrder=142)]
+		[HMIPortProperty(HMIPortDirection.HiddenInput, SortingOrder=142)]
 		[DefaultValue(typeof(Color), "#18a8fe")]
 		[Description("Display color of the 14th primitive.")]
 		public Color Data14Color
@@ -212,7 +212,7 @@ namespace HMI.Controls
 		[HMIBrowsable(true)]
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		[Category("Data")]
-		[HMIPortProperty(HMIPortDirection.ConfigIn, SortingOrder=152)]
+		[HMIPortProperty(HMIPortDirection.HiddenInput, SortingOrder=152)]
 		[DefaultValue(typeof(Color), "#ff8b17")]
 		[Description("Display color of the 15th primitive.")]
 		public Color Data15Color
@@ -225,7 +225,7 @@ namespace HMI.Controls
 		[HMIBrowsable(true)]
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		[Category("Data")]
-		[HMIPortProperty(HMIPortDirection.ConfigIn, SortingOrder=162)]
+		[HMIPortProperty(HMIPortDirection.HiddenInput, SortingOrder=162)]
 		[DefaultValue(typeof(Color), "#00bb2f")]
 		[Description("Display color of the 16th primitive.")]
 		public Color Data16Color

@@ -275,7 +275,7 @@ namespace HMI.Controls
 		[AmrType("Primitive2DData", IsNillable=true)]
 		public View2DBoxPrimitive Data6 {get {return GetFixedPrimitive(5);}}
 
-		[HMIPortProperty(HMIPortDirection.InOut, SortingOrder=70)]
+		[HMIPortProperty(HMIPortDirection.Input | HMIPortDirection.Output, SortingOrder=70)]
 		[Browsable(false)]
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
@@ -283,7 +283,7 @@ namespace HMI.Controls
 		[AmrType("Primitive2DData", IsNillable=true)]
 		public View2DBoxPrimitive Data7 {get {return GetFixedPrimitive(6);}}
 
-		[HMIPortProperty(HMIPortDirection.InOut, SortingOrder=80)]
+		[HMIPortProperty(HMIPortDirection.Input | HMIPortDirection.Output, SortingOrder=80)]
 		[Browsable(false)]
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
@@ -291,7 +291,7 @@ namespace HMI.Controls
 		[AmrType("Primitive2DData", IsNillable=true)]
 		public View2DBoxPrimitive Data8 {get {return GetFixedPrimitive(7);}}
 
-		[HMIPortProperty(HMIPortDirection.InOut, SortingOrder=90)]
+		[HMIPortProperty(HMIPortDirection.Input | HMIPortDirection.Output, SortingOrder=90)]
 		[Browsable(false)]
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
@@ -299,7 +299,7 @@ namespace HMI.Controls
 		[AmrType("Primitive2DData", IsNillable=true)]
 		public View2DBoxPrimitive Data9 {get {return GetFixedPrimitive(8);}}
 
-		[HMIPortProperty(HMIPortDirection.InOut, SortingOrder=100)]
+		[HMIPortProperty(HMIPortDirection.Input | HMIPortDirection.Output, SortingOrder=100)]
 		[Browsable(false)]
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
@@ -307,7 +307,7 @@ namespace HMI.Controls
 		[AmrType("Primitive2DData", IsNillable=true)]
 		public View2DBoxPrimitive Data10 {get {return GetFixedPrimitive(9);}}
 
-		[HMIPortProperty(HMIPortDirection.InOut, SortingOrder=110)]
+		[HMIPortProperty(HMIPortDirection.Input | HMIPortDirection.Output, SortingOrder=110)]
 		[Browsable(false)]
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
@@ -315,7 +315,7 @@ namespace HMI.Controls
 		[AmrType("Primitive2DData", IsNillable=true)]
 		public View2DBoxPrimitive Data11 {get {return GetFixedPrimitive(10);}}
 		
-		[HMIPortProperty(HMIPortDirection.InOut, SortingOrder=120)]
+		[HMIPortProperty(HMIPortDirection.Input | HMIPortDirection.Output, SortingOrder=120)]
 		[Browsable(false)]
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
@@ -323,7 +323,7 @@ namespace HMI.Controls
 		[AmrType("Primitive2DData", IsNillable=true)]
 		public View2DBoxPrimitive Data12 {get {return GetFixedPrimitive(11);}}
 
-		[HMIPortProperty(HMIPortDirection.InOut, SortingOrder=130)]
+		[HMIPortProperty(HMIPortDirection.Input | HMIPortDirection.Output, SortingOrder=130)]
 		[Browsable(false)]
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
@@ -331,7 +331,7 @@ namespace HMI.Controls
 		[AmrType("Primitive2DData", IsNillable=true)]
 		public View2DBoxPrimitive Data13 {get {return GetFixedPrimitive(12);}}
 
-		[HMIPortProperty(HMIPortDirection.InOut, SortingOrder=140)]
+		[HMIPortProperty(HMIPortDirection.Input | HMIPortDirection.Output, SortingOrder=140)]
 		[Browsable(false)]
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
@@ -339,7 +339,7 @@ namespace HMI.Controls
 		[AmrType("Primitive2DData", IsNillable=true)]
 		public View2DBoxPrimitive Data14 {get {return GetFixedPrimitive(13);}}
 
-		[HMIPortProperty(HMIPortDirection.InOut, SortingOrder=150)]
+		[HMIPortProperty(HMIPortDirection.Input | HMIPortDirection.Output, SortingOrder=150)]
 		[Browsable(false)]
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
@@ -347,7 +347,7 @@ namespace HMI.Controls
 		[AmrType("Primitive2DData", IsNillable=true)]
 		public View2DBoxPrimitive Data15 {get {return GetFixedPrimitive(14);}}
 
-		[HMIPortProperty(HMIPortDirection.InOut, SortingOrder=160)]
+		[HMIPortProperty(HMIPortDirection.Input | HMIPortDirection.Output, SortingOrder=160)]
 		[Browsable(false)]
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]

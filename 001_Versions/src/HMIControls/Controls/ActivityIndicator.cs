@@ -137,7 +137,7 @@ namespace HMI.Controls
         [Browsable(true)]
         [HMIBrowsable(true)]
         [Category("Behavior")]
-        [HMIPortProperty(HMIPortDirection.Write)]
+        [HMIPortProperty(HMIPortDirection.Input)]
         [LocalizedDescriptionAttribute("ActivityIndicator.ActiveDesc")]
         public bool Active
         {

@@ -254,7 +254,7 @@ namespace HMI.Controls
         [Browsable(true)]
         [HMIBrowsable(true)]
         [Category("Appearance")]
-        [HMIPortProperty(HMIPortDirection.Write)]
+        [HMIPortProperty(HMIPortDirection.Input)]
         [LocalizedDescriptionAttribute("AnalogIndicator.ValueDesc")]
         public decimal Value
         {

@@ -1,4 +1,3 @@
-using Avl.Net.Ts.Avi.Amr.Expression;
 using System;
 using System.ComponentModel;
 using System.Drawing;
@@ -53,7 +52,7 @@ namespace HMI.Controls
         private ToolStripItem clearMenuItem;
         private ToolStripItem selectMenuItem;
 
-        [Browsable(true), DefaultValue(true), Category("Behavior"), LocalizedDescription("SelectingVideoBox.SelectorVisibleDesc"), HMIBrowsable(true), HMIPortProperty(HMIPortDirection.Input | HMIPortDirection.RuntimeInstance)]
+        [Browsable(true), DefaultValue(true), Category("Behavior"), LocalizedDescription("SelectingVideoBox.SelectorVisibleDesc"), HMIBrowsable(true), HMIPortProperty(HMIPortDirection.Input)]
         public bool SelectorVisible
         {
             get
@@ -160,7 +159,7 @@ namespace HMI.Controls
             MarkerShaderColor = Color.FromArgb(defaultShaderColor);
         }
 
-        [Browsable(true), HMIBrowsable(true), HMIPortProperty(HMIPortDirection.InputOutput)]
+        [Browsable(true), HMIBrowsable(true), HMIPortProperty(HMIPortDirection.Input | HMIPortDirection.Output)]
         public new bool Enabled
         {
             get
@@ -917,7 +916,7 @@ namespace HMI.Controls
             }
         }
 
-        [DefaultValue(null), Browsable(true), HMIBrowsable(true), HMIPortProperty(HMIPortDirection.OutputAccess | HMIPortDirection.RuntimeInstance), HMIStatePort, Category("Data"), Description("Box selected in the control in pixel coordinates of currently displayed image.")]
+        [DefaultValue(null), Browsable(true), HMIBrowsable(true), HMIPortProperty(HMIPortDirection.Output), HMIStatePort, Category("Data"), Description("Box selected in the control in pixel coordinates of currently displayed image.")]
         public Rectangle? Selection
         {
             get
@@ -1016,7 +1015,7 @@ namespace HMI.Controls
             }
         }
 
-        [HMIPortProperty(HMIPortDirection.Describe), Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
+        [HMIPortProperty(HMIPortDirection.HiddenOutput), Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
         public new Point? LeftMouseDown
         {
             get
@@ -1025,7 +1024,7 @@ namespace HMI.Controls
             }
         }
 
-        [HMIPortProperty(HMIPortDirection.Describe), Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
+        [HMIPortProperty(HMIPortDirection.HiddenOutput), Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
         public new Point? RightMouseDown
         {
             get
@@ -1034,7 +1033,7 @@ namespace HMI.Controls
             }
         }
 
-        [HMIPortProperty(HMIPortDirection.Describe), Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
+        [HMIPortProperty(HMIPortDirection.HiddenOutput), Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
         public new Point? LeftMouseUp
         {
             get
@@ -1043,7 +1042,7 @@ namespace HMI.Controls
             }
         }
 
-        [HMIPortProperty(HMIPortDirection.Describe), Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
+        [HMIPortProperty(HMIPortDirection.HiddenOutput), Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
         public new Point? RightMouseUp
         {
             get
@@ -1052,7 +1051,7 @@ namespace HMI.Controls
             }
         }
 
-        [HMIPortProperty(HMIPortDirection.Describe), Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
+        [HMIPortProperty(HMIPortDirection.HiddenOutput), Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
         public new Point? MouseMove
         {
             get

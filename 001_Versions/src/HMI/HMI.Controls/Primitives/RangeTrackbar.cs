@@ -66,7 +66,7 @@ namespace HMI.Controls
         [LocalizedDescription("RangeTrackbar.T1Desc")]
         [DefaultValue(5f)]
         [HMIStatePort]
-        [HMIPortProperty(HMIPortDirection.InOut)]
+        [HMIPortProperty(HMIPortDirection.Input | HMIPortDirection.Output)]
         public float T1
         {
             get => t1;
@@ -92,7 +92,7 @@ namespace HMI.Controls
         [LocalizedDescription("RangeTrackbar.T2Desc")]
         [DefaultValue(15f)]
         [HMIStatePort]
-        [HMIPortProperty(HMIPortDirection.InOut)]
+        [HMIPortProperty(HMIPortDirection.Input | HMIPortDirection.Output)]
         public float T2
         {
             get => t2;
@@ -118,7 +118,7 @@ namespace HMI.Controls
         [LocalizedDescription("RangeTrackbar.ValueDesc")]
         [DefaultValue(10f)]
         [HMIStatePort]
-        [HMIPortProperty(HMIPortDirection.In)]
+        [HMIPortProperty(HMIPortDirection.Input)]
         public float Value
         {
             get => value;
@@ -342,7 +342,7 @@ namespace HMI.Controls
         }
 
         [HMIBrowsable(true)]
-        [HMIPortProperty(HMIPortDirection.In)]
+        [HMIPortProperty(HMIPortDirection.Input)]
         public new bool Enabled
         {
             get => base.Enabled;

@@ -26,11 +26,11 @@ namespace HMI.Controls
         /// Rescales a value for high DPI (= large zoom factor in windows) on devices.
         /// </summary>
         /// <param name="factor">if no factor specified, uses DpiHelper.RelativeDPI</param>
-        public static int Rescale(int size, float? factor = null) => (int)((factor ?? relativeDpi) * size);
+        public static int Rescale(this int size, float? factor = null) => (int)((factor ?? relativeDpi) * size);
         /// <summary>
         /// Rescales a Size for high DPI (= large zoom factor in windows) on devices.
         /// </summary>
         /// <param name="factor">if no factor specified, uses DpiHelper.RelativeDPI</param>
-        public static Size Rescale(Size val, float? factor = null) => new Size(Rescale(val.Width, factor), Rescale(val.Height, factor));
+        public static Size Rescale(this Size val, float? factor = null) => new Size(Rescale(val.Width, factor), Rescale(val.Height, factor));
     }
 }

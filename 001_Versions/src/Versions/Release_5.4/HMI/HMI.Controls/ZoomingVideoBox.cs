@@ -353,7 +353,7 @@ namespace HMI.Controls
         {
             if (image == null)
             {
-                SetImage(0, 0, 1, VideoBoxBase.ImagePixelType.UInt8, 0, null);
+                SetImage(0, 0, 1, VideoBoxBase.ImagePixelType.UInt8, 0, (void*)0);
             }
             else
             {
@@ -365,7 +365,7 @@ namespace HMI.Controls
 
         #region Properties
 
-        [HMIPortProperty(HMIPortDirection.InOut, SortingOrder = -1)]
+        [HMIPortProperty(HMIPortDirection.Input | HMIPortDirection.Output, SortingOrder = -1)]
         [Browsable(false),
         LocalizedDescription("VideoBox.ImageDesc"),
         DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
@@ -385,7 +385,7 @@ namespace HMI.Controls
 
         #region Mouse Events
 
-        [Browsable(false), HMIPortProperty(HMIPortDirection.In)]
+        [Browsable(false), HMIPortProperty(HMIPortDirection.Input)]
         [System.Obsolete, EditorBrowsable(EditorBrowsableState.Never)]
         public event MouseEventHandler ImageLeftClick;
 
@@ -414,7 +414,7 @@ namespace HMI.Controls
         }
 
         [DefaultValue(true), HMIBrowsable(true), Category("Behavior")]
-        [HMIPortProperty(HMIPortDirection.InOut)]
+        [HMIPortProperty(HMIPortDirection.Input | HMIPortDirection.Output)]
         [LocalizedDescription("ZoomingVideoBox.ManualZoomEnabledDesc")]
         public bool ManualZoomEnabled
         {
@@ -423,7 +423,7 @@ namespace HMI.Controls
         }
 
         [DefaultValue(ZoomingVideoBoxSizeMode.OriginalSize), HMIBrowsable(true), Browsable(true), Category("Behavior")]
-        [HMIPortProperty(HMIPortDirection.In)]
+        [HMIPortProperty(HMIPortDirection.Input)]
         [LocalizedDescription("ZoomingVideoBox.InitialSizeModeDesc")]
         public ZoomingVideoBoxSizeMode InitialSizeMode
         {
@@ -434,7 +434,7 @@ namespace HMI.Controls
         [Browsable(false),
         LocalizedDescription("ZoomingVideoBox.VisibleBoundsDesc"),
         DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        [HMIPortProperty(HMIPortDirection.Out)]
+        [HMIPortProperty(HMIPortDirection.Output)]
         public Rectangle VisibleBounds
         {
             get
@@ -450,7 +450,7 @@ namespace HMI.Controls
         [Browsable(false),
         LocalizedDescription("ZoomingVideoBox.IsMovingDesc"),
         DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        [HMIPortProperty(HMIPortDirection.Out)]
+        [HMIPortProperty(HMIPortDirection.Output)]
         public bool IsMoving
         {
             get { return this.moving; }
@@ -459,7 +459,7 @@ namespace HMI.Controls
         [Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         [LocalizedDescription("ZoomingVideoBox.LeftClickDesc")]
-        [HMIPortProperty(HMIPortDirection.Out)]
+        [HMIPortProperty(HMIPortDirection.Output)]
         public Point? LeftClick
         {
             get
@@ -476,7 +476,7 @@ namespace HMI.Controls
         [Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         [LocalizedDescription("ZoomingVideoBox.MouseMoveDesc")]
-        [HMIPortProperty(HMIPortDirection.Out)]
+        [HMIPortProperty(HMIPortDirection.Output)]
         public Point? MouseMove
         {
             get
