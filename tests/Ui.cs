@@ -44,6 +44,25 @@ namespace HMI.Tests
             Mouse(control, "Up", to.X, to.Y, button);
         }
 
+        /// <summary>Puts the control on a shown form, as the host's window shows it.</summary>
+        public static Form Show(Control control)
+        {
+            var form = new Form { ClientSize = control.Size, StartPosition = FormStartPosition.Manual };
+            form.Controls.Add(control);
+            form.Show();
+            Application.DoEvents();
+            return form;
+        }
+
+        public static int Count(Bitmap bitmap, Rectangle area, Func<Color, bool> match)
+        {
+            int count = 0;
+            for (int x = area.Left; x < area.Right; x++)
+                for (int y = area.Top; y < area.Bottom; y++)
+                    count += match(bitmap.GetPixel(x, y)) ? 1 : 0;
+            return count;
+        }
+
         public static Bitmap Draw(Control control)
         {
             var bitmap = new Bitmap(control.Width, control.Height);

@@ -556,7 +556,7 @@ namespace HMI.Controls
             }
             else
             {
-                if (Math.Abs(manualZoom - newManualZoom) > 0.00000001)
+                if (Math.Abs(chartZoom - newManualZoom) > 0.00000001)
                 {
                     // Recalculate chart shift to preserve the point under the mouse (or keep in the center)
                     manualShift = chartShift = (int)((chartShift + poi) / chartZoom * newManualZoom) - poi;
