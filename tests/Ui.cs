@@ -13,7 +13,7 @@ namespace HMI.Tests
     {
         public static void Send(Control control, string handler, EventArgs e)
         {
-            typeof(Control).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { e.GetType() == typeof(HandledMouseEventArgs) ? typeof(MouseEventArgs) : e.GetType() }, null)
+            typeof(Control).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { e.GetType() }, null)
                 .Invoke(control, new object[] { e });
         }
 
@@ -22,9 +22,10 @@ namespace HMI.Tests
             Send(control, "OnMouse" + what, new MouseEventArgs(button, clicks, x, y, 0));
         }
 
+        /// <summary>A wheel turn, with the plain event arguments Mono's window system sends.</summary>
         public static void Wheel(Control control, int x, int y, int delta)
         {
-            Send(control, "OnMouseWheel", new HandledMouseEventArgs(MouseButtons.None, 0, x, y, delta));
+            Send(control, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, x, y, delta));
         }
 
         /// <summary>Down, up and click at one point, the mouse captured in between as Windows does.</summary>

@@ -237,7 +237,8 @@ namespace HMI.Controls
             {
                 ChangeZoom((e.Delta > 0) ? 1 : -1, e.Location);
                 SetImageMouseMovePos(e.Location);
-                ((System.Windows.Forms.HandledMouseEventArgs)(e)).Handled = true;
+                if (e is System.Windows.Forms.HandledMouseEventArgs handled)
+                    handled.Handled = true;
             }
 
             base.OnMouseWheel(e);
