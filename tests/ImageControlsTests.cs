@@ -336,7 +336,7 @@ namespace HMI.Tests
                 Assert.Equal(-1, box.Primitives.IndexOf("mark"));
                 Assert.False(Ui.Near(Ui.Draw(box).GetPixel(50, 40), Color.Yellow));
                 box.Primitives.Clear();
-                Assert.Equal(0, box.Primitives.Count);
+                Assert.Empty(box.Primitives);
             }
         }
 
