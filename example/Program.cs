@@ -4,6 +4,7 @@
 using System;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using AvlNet;
 using HMI;
@@ -33,6 +34,23 @@ namespace Example
     internal static class Program
     {
         private static void Print(string port, object value) { Console.WriteLine(port + " = " + (value ?? "null")); }
+
+        /// <summary>Prints a control's ports and typed properties as the host reads them: name, in/out, state, AMR type.</summary>
+        private static void PrintPorts(Control control)
+        {
+            var ports = from member in control.GetType().GetMembers()
+                        let port = member.GetCustomAttribute<HMIPortPropertyAttribute>()
+                        let type = member.GetCustomAttribute<AmrTypeAttribute>()?.GetAmrType()
+                        where port != null || type != null
+                        let parts = new[] {
+                            port?.IsInput == true ? (port.IsInputHidden ? "hidden in" : "in") : null,
+                            port?.IsOutput == true ? (port.IsOutputHidden ? "hidden out" : "out") : null,
+                            member.GetCustomAttribute<HMIStatePortAttribute>() != null ? "state" : null,
+                            type?.ToString() }.Where(part => part != null)
+                        select member.Name + (parts.Any() ? " (" + string.Join(" ", parts) + ")" : "");
+            if (ports.Any())
+                Console.WriteLine(control.GetType().Name + ": " + string.Join(", ", ports));
+        }
 
         /// <summary>A 160 x 120 colour gradient.</summary>
         private static void SetGradient(VideoBoxImage image)
@@ -119,6 +137,8 @@ namespace Example
             rangeTrackbar.T2Changed += (s, e) => Print("RangeTrackbar.T2", rangeTrackbar.T2);
             onOffButton.ValueChanged += (s, e) => Print("OnOffButton.Value", ((IValueSourceControl)onOffButton).GetValue());
 
+            foreach (Control control in form.Controls)
+                PrintPorts(control);
             Application.Run(form);
         }
     }

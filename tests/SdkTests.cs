@@ -69,7 +69,10 @@ namespace HMI.Tests
             var step = (FloatType)typeof(Knob).GetProperty("ScaleChange").GetCustomAttribute<AmrTypeAttribute>().GetAmrType();
             Assert.Equal(0.01f, step.Min);
             Assert.Equal(float.PositiveInfinity, step.Max);
-            Assert.Null(typeof(View2DBox).GetProperty("Data1").GetCustomAttribute<AmrTypeAttribute>().GetAmrType());
+            var data = typeof(View2DBox).GetProperty("Data1").GetCustomAttribute<AmrTypeAttribute>().GetAmrType().asConditionalType();
+            Assert.Equal("Primitive2DData?", data.ToString());
+            Assert.Equal(TypeKind.Union, data.ItemType.Kind);
+            Assert.Equal("View3DData?", typeof(View3DBox).GetProperty("Data5").GetCustomAttribute<AmrTypeAttribute>().GetAmrType().ToString());
         }
 
         [Theory]

@@ -2,7 +2,8 @@
 // designer/runtime and cannot be had here. A small working replacement holding only what
 // the SDK calls: types with their kind and range, conditional/optional wrappers, data
 // carrying its type, and the type environment that knows the host's scalar types by name
-// ("Integer", "Real", "Long", "Double"; a name ending in '?' is Conditional, in '*' Optional).
+// ("Integer", "Real", "Long", "Double"; the unions "Primitive2DData" of 2D primitives and
+// "View3DData" of 3D data; a name ending in '?' is Conditional, in '*' Optional).
 using System.Collections.Generic;
 using System.Globalization;
 
@@ -127,6 +128,8 @@ namespace Amr
             { "Real", new FloatType(float.NegativeInfinity, float.PositiveInfinity) },
             { "Long", new LongType(long.MinValue, long.MaxValue) },
             { "Double", new DoubleType(double.NegativeInfinity, double.PositiveInfinity) },
+            { "Primitive2DData", new Type(TypeKind.Union, "Primitive2DData") },
+            { "View3DData", new Type(TypeKind.Union, "View3DData") },
         };
 
         public bool HasType(string name)
