@@ -38,17 +38,17 @@ namespace Example
         /// <summary>Prints a control's ports and typed properties as the host reads them: name, in/out, state, AMR type.</summary>
         private static void PrintPorts(Control control)
         {
-            var ports = from member in control.GetType().GetMembers()
-                        let port = member.GetCustomAttribute<HMIPortPropertyAttribute>()
-                        let type = member.GetCustomAttribute<AmrTypeAttribute>()?.GetAmrType()
-                        where port != null || type != null
-                        let parts = new[] {
-                            port?.IsInput == true ? (port.IsInputHidden ? "hidden in" : "in") : null,
-                            port?.IsOutput == true ? (port.IsOutputHidden ? "hidden out" : "out") : null,
-                            member.GetCustomAttribute<HMIStatePortAttribute>() != null ? "state" : null,
-                            type?.ToString() }.Where(part => part != null)
-                        select member.Name + (parts.Any() ? " (" + string.Join(" ", parts) + ")" : "");
-            if (ports.Any())
+            var ports = (from member in control.GetType().GetMembers()
+                         let port = member.GetCustomAttribute<HMIPortPropertyAttribute>()
+                         let type = member.GetCustomAttribute<AmrTypeAttribute>()?.GetAmrType()
+                         where port != null || type != null
+                         let parts = new[] {
+                             port?.IsInput == true ? (port.IsInputHidden ? "hidden in" : "in") : null,
+                             port?.IsOutput == true ? (port.IsOutputHidden ? "hidden out" : "out") : null,
+                             member.GetCustomAttribute<HMIStatePortAttribute>() != null ? "state" : null,
+                             type?.ToString() }.Where(part => part != null).ToArray()
+                         select member.Name + (parts.Length > 0 ? " (" + string.Join(" ", parts) + ")" : "")).ToArray();
+            if (ports.Length > 0)
                 Console.WriteLine(control.GetType().Name + ": " + string.Join(", ", ports));
         }
 
