@@ -62,9 +62,9 @@ namespace HMI.Tests
         {
             public event ProgramStateChangedEventHandler ProgramStateChanged;
             public event ProgramEventHandler ProgramEvent { add { } remove { } }
-            public void StartProgram() { ProgramStateChanged(this, new ProgramStateChangedEventArgs(true, false, false, true)); }
+            public void StartProgram() { ProgramStateChanged?.Invoke(this, new ProgramStateChangedEventArgs(true, false, false, true)); }
             public void IterateProgram() { }
-            public void StopProgram() { ProgramStateChanged(this, new ProgramStateChangedEventArgs(false, true, true, false)); }
+            public void StopProgram() { ProgramStateChanged?.Invoke(this, new ProgramStateChangedEventArgs(false, true, true, false)); }
             public object GetService(Type serviceType) { return serviceType == typeof(IProgramControlService) ? this : null; }
         }
 
@@ -79,9 +79,16 @@ namespace HMI.Tests
                 Assert.True(timer.Enabled);
                 host.StopProgram();
                 Assert.False(timer.Enabled);
+                Ui.Draw(indicator).Dispose();
+                Assert.False(timer.Enabled);
                 host.StartProgram();
                 Assert.True(timer.Enabled);
                 indicator.Active = false;
+                Assert.False(timer.Enabled);
+                indicator.Active = true;
+                indicator.Dispose();
+                Assert.False(timer.Enabled);
+                host.StartProgram();
                 Assert.False(timer.Enabled);
             }
         }

@@ -41,6 +41,7 @@ namespace HMI.Controls
         private readonly Image recordingImage = Resources.Recording;
         private Timer animationTimer;
         private Mode mode;
+        private IProgramControlService programControlService;
         #region Constructors
 
         /// <summary>
@@ -320,7 +321,8 @@ namespace HMI.Controls
         /// <param name="pevent">A <see cref="T:System.Windows.Forms.PaintEventArgs"/> that contains the event data.</param>
         protected override void OnPaintBackground(PaintEventArgs pevent)
         {
-            if (animationActive)
+            bool timerRunning = animationTimer.Enabled;
+            if (timerRunning)
                 animationTimer.Stop();
             try
             {
@@ -328,9 +330,24 @@ namespace HMI.Controls
             }
             finally
             {
-                if (animationActive)
+                if (timerRunning)
                     animationTimer.Start();
             }
+        }
+
+        /// <summary>
+        /// Releases the animation timer and leaves the host's program state event.
+        /// </summary>
+        /// <param name="disposing">true to release both managed and unmanaged resources; false to release only unmanaged resources.</param>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                animationTimer.Dispose();
+                if (programControlService != null)
+                    programControlService.ProgramStateChanged -= new ProgramStateChangedEventHandler(ProgramStateChanged);
+            }
+            base.Dispose(disposing);
         }
 
         #endregion
@@ -342,6 +359,7 @@ namespace HMI.Controls
             IProgramControlService service = (IProgramControlService)provider.GetService(typeof(IProgramControlService));
             if (service != null)
             {
+                programControlService = service;
                 service.ProgramStateChanged += new ProgramStateChangedEventHandler(ProgramStateChanged);
             }
         }
