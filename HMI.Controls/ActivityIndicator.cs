@@ -254,8 +254,8 @@ namespace HMI.Controls
                 long currentTime = lastAnimationTime;
                 int timeMod = (int)(Environment.TickCount - currentTime) % 1400;
                 timeMod = (int)(timeMod / animationSpeed);
-                frameNo = 7;
-                for (int i = 0; i < 7; i++)
+                frameNo = recordingAnimationFrameEndTimes.Length;
+                for (int i = 0; i < recordingAnimationFrameEndTimes.Length; i++)
                 {
                     if (timeMod < recordingAnimationFrameEndTimes[i])
                     {

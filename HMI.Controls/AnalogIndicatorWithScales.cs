@@ -86,15 +86,15 @@ namespace HMI.Controls
             // running from -225 to +45 degrees,
             // so a 0..1 ratio is transformed into an angle by
             // angle = -225 + 270 * ratio
-            double StartAngle = -225 + 270 * StartRatio;
-            double EndAngle = -225 + 270 * EndRatio;
-            if (StartAngle < -225)
+            double StartAngle = MinPosAngle + 270 * StartRatio;
+            double EndAngle = MinPosAngle + 270 * EndRatio;
+            if (StartAngle < MinPosAngle)
             {
-                StartAngle = -225;
+                StartAngle = MinPosAngle;
             }
-            if (EndAngle > 45)
+            if (EndAngle > MaxPosAngle)
             {
-                EndAngle = 45;
+                EndAngle = MaxPosAngle;
             }
             if (EndAngle <= StartAngle)
             {
@@ -107,7 +107,7 @@ namespace HMI.Controls
         protected override void DrawBoardBackground(System.Drawing.Graphics g, System.Drawing.Rectangle rect)
         {
             // First draw the whole background to lightsteelblue
-            g.FillPie(Brushes.LightSteelBlue, rect, -225, 270);
+            g.FillPie(Brushes.LightSteelBlue, rect, MinPosAngle, 270);
 
             // Create an Arry which contains our values for the different Board regions and sort it by order to draw.
             ScaleMarking[] markings = new ScaleMarking[3];

@@ -1320,7 +1320,7 @@ namespace HMI.Controls
         public decimal DomainDefaultLength
         {
             get { return defaultDomainLength; }
-            set { defaultDomainLength = Math.Max(Math.Min(500000000, value), 0.001m); }
+            set { defaultDomainLength = Math.Max(Math.Min(ValueLimit, value), 0.001m); }
         }
 
         /// <summary>

@@ -72,7 +72,7 @@ namespace HMI.Controls
             }
         }
 
-        [DefaultValue(2), Category("Appearance"), Browsable(true), LocalizedDescription("SelectingVideoBox.MarkerLineWidthDesc"), HMIBrowsable(true), AmrType("Integer", Min = 1.0, Max = 30.0)]
+        [DefaultValue(defaultLineWidth), Category("Appearance"), Browsable(true), LocalizedDescription("SelectingVideoBox.MarkerLineWidthDesc"), HMIBrowsable(true), AmrType("Integer", Min = 1.0, Max = 30.0)]
         public int MarkerLineWidth
         {
             get
@@ -252,9 +252,9 @@ namespace HMI.Controls
             selectorVisible = true;
             baseRect = Rectangle.Empty;
             effectiveRect = Rectangle.Empty;
-            markerLineColor = Color.FromArgb(-16777216);
-            markerShaderColor = Color.FromArgb(-1597454112);
-            markerLineWidth = 2;
+            markerLineColor = Color.FromArgb(defaultLineColor);
+            markerShaderColor = Color.FromArgb(defaultShaderColor);
+            markerLineWidth = defaultLineWidth;
             markerParts = MarkerParts.All;
             refPoint = Point.Empty;
             state = SelectionState.None;
@@ -486,12 +486,12 @@ namespace HMI.Controls
             }
             Rectangle innerRect = RectToControlSpace(effectiveRect);
             Rectangle outerRect = innerRect;
-            outerRect.Inflate(6 + markerLineWidth, 6 + markerLineWidth);
+            outerRect.Inflate(selectionBorderMargin + markerLineWidth, selectionBorderMargin + markerLineWidth);
             if (!outerRect.Contains(p))
             {
                 return SelectionState.Draw;
             }
-            innerRect.Inflate(-6, -6);
+            innerRect.Inflate(-selectionBorderMargin, -selectionBorderMargin);
 
             if (p.X < innerRect.Left && !LockLeft)
             {
