@@ -119,7 +119,7 @@ namespace HMI.Controls
 		{
 			get
 			{
-				return new Size(MaxScalePoints, MaxScalePoints);
+				return new Size(100, 100);
 			}
 		}
 
@@ -214,7 +214,7 @@ namespace HMI.Controls
 			{
 				return value.ToString("N0");
 			}
-			else if (dist >= MaxScalePoints)
+			else if (dist >= 100)
 				return value.ToString("F1");
 			else if (dist >= 10)
 				return value.ToString("F2");
@@ -431,12 +431,12 @@ namespace HMI.Controls
 
 		private bool ShouldSerializeNumberChange()
 		{
-			return numberChange != MaxScaleNumbers;
+			return numberChange != 20;
 		}
 
 		private void ResetNumberChange()
 		{
-			this.NumberChange = MaxScaleNumbers;
+			this.NumberChange = 20;
 		}
 
 		[DefaultValue(false)]

@@ -1313,7 +1313,7 @@ namespace HMI.Controls
         [Browsable(true)]
         [HMIBrowsable(true)]
         [DefaultValue(2.0f)] 
-        [AmrType("Real", Min=0.1, Max=DefaultPitch)]
+        [AmrType("Real", Min=0.1, Max=30)]
         [Category("Appearance")]
         [LocalizedDescriptionAttribute("View3DBox.PointsSizeDesc")]
         public float PointsSize
@@ -1321,7 +1321,7 @@ namespace HMI.Controls
             get { return dx.PointDisplaySize; }
             set
             {
-                value = Math.Max(0.1f, Math.Min((float)DefaultPitch, value));
+                value = Math.Max(0.1f, Math.Min(30, value));
                 if (dx.PointDisplaySize != value)
                 {
                     dx.PointDisplaySize = value;
