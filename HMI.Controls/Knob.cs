@@ -606,7 +606,7 @@ namespace HMI.Controls
 		}
 
 		#endregion
-		#region nascondo quelle proprietˆ di Control che non servono
+		#region nascondo quelle proprietà di Control che non servono
 
 		/// <summary>
 		/// Override

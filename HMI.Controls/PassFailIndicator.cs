@@ -493,32 +493,32 @@ namespace HMI.Controls
 
 				if (value == null)
 				{
-					float left2 = left + size*0.18f;
-					float right2 = left + size*0.82f;
-					float top2 = top + h*0.7f;
-					g.DrawLine(pen, left2, top2, right2, top2);
+					float lineLeft = left + size*0.18f;
+					float lineRight = left + size*0.82f;
+					float lineTop = top + h*0.7f;
+					g.DrawLine(pen, lineLeft, lineTop, lineRight, lineTop);
 					return;
 				}
 				float offset = h * 0.18f;
 				float offset2 = h * 0.05f;
-				float left3, right3, top3;
+				float mouthLeft, mouthRight, mouthTop;
 				if (value == true)
 				{
-					left3 = left + size*0.15f;
-					right3 = left + size*0.85f;
-					top3 = top + h*0.8f;
+					mouthLeft = left + size*0.15f;
+					mouthRight = left + size*0.85f;
+					mouthTop = top + h*0.8f;
 				}
 				else
 				{
-					left3 = left + size*0.25f;
-					right3 = left + size*0.75f;
-					top3 = top + h*0.55f;
+					mouthLeft = left + size*0.25f;
+					mouthRight = left + size*0.75f;
+					mouthTop = top + h*0.55f;
 					offset *= -0.8f;
 					offset2 *= -0.8f;
 				}
 
-				float mw = right3 - left3;
-				g.DrawBezier(pen, left3, top3-offset, left3+mw*0.3f, top3+offset2, right3-mw*0.3f, top3+offset2, right3, top3-offset);
+				float mw = mouthRight - mouthLeft;
+				g.DrawBezier(pen, mouthLeft, mouthTop-offset, mouthLeft+mw*0.3f, mouthTop+offset2, mouthRight-mw*0.3f, mouthTop+offset2, mouthRight, mouthTop-offset);
 			}
 		}
 		#endregion

@@ -71,7 +71,7 @@ namespace HMI.Controls
         private SizeMode sizeMode = SizeMode.Fit;
         private bool inDefaultScalingMode = false;
 
-        private bool hightQualityMode = true;
+        private bool highQualityMode = true;
         private bool enableManualZoomChange = true;
         private bool enableProbe = false;
         private bool profileLayoutValid = false;
@@ -453,16 +453,16 @@ namespace HMI.Controls
             int horizontalNameHeight = (horizontalName != null) ? fontHeight + 5 : 0;
             int scrollBarHeight = (scrollBarActive) ? scrollBar.Height : 0;
             int horizontalAxisHeight = 5 + fontHeight; // padding and label
-            int vertialAxisHeight = clientRect.Height - 3 - horizontalAxisHeight - horizontalNameHeight - 8;
-            int vertialChartHeight = clientRect.Height - 3 - horizontalAxisHeight - horizontalNameHeight - scrollBarHeight;
-            if (verticalMin == verticalMax || vertialAxisHeight <= 0 || vertialChartHeight <= 0)
+            int verticalAxisHeight = clientRect.Height - 3 - horizontalAxisHeight - horizontalNameHeight - 8;
+            int verticalChartHeight = clientRect.Height - 3 - horizontalAxisHeight - horizontalNameHeight - scrollBarHeight;
+            if (verticalMin == verticalMax || verticalAxisHeight <= 0 || verticalChartHeight <= 0)
                 verticalScaleStep = 0;
             else
             {
                 int minLineStep = Math.Max(ProfileBox.ScaleWidth, fontHeight);
-                if (vertialAxisHeight > minLineStep)
-                    verticalScaleStep = CalculateScaleStep((verticalMax - verticalMin) * (decimal)(minLineStep / (double)vertialAxisHeight));
-                else if (vertialAxisHeight > 2 * fontHeight + 8)
+                if (verticalAxisHeight > minLineStep)
+                    verticalScaleStep = CalculateScaleStep((verticalMax - verticalMin) * (decimal)(minLineStep / (double)verticalAxisHeight));
+                else if (verticalAxisHeight > 2 * fontHeight + 8)
                     verticalScaleStep = CalculateScaleStep(verticalMax - verticalMin);
                 else
                     verticalScaleStep = 0;
@@ -470,7 +470,7 @@ namespace HMI.Controls
             int verticalAxisWidth = 5 + GetAxisLabelWidth(verticalMin, verticalMax, verticalScaleStep);
             verticalAxisRect = new Rectangle(
                 clientRect.X + verticalNameWidth, clientRect.Y + 3,
-                verticalAxisWidth, vertialChartHeight);
+                verticalAxisWidth, verticalChartHeight);
             horizontalAxisRect = new Rectangle(
                 verticalAxisRect.Right, clientRect.Bottom - horizontalAxisHeight - horizontalNameHeight - scrollBarHeight,
                 clientRect.Right - 3 - verticalAxisRect.Right, horizontalAxisHeight);
@@ -837,7 +837,7 @@ namespace HMI.Controls
                     x += horizontalScaleSize;
                 }
             }
-            if (hightQualityMode)
+            if (highQualityMode)
             {
                 g.SmoothingMode = SmoothingMode.AntiAlias;
                 g.CompositingQuality = CompositingQuality.Default;
@@ -1464,12 +1464,12 @@ namespace HMI.Controls
         [LocalizedDescription("ProfileBox.HighQualityModeDesc")]
         public bool HighQualityMode
         {
-            get { return hightQualityMode; }
+            get { return highQualityMode; }
             set
             {
-                if (value != hightQualityMode)
+                if (value != highQualityMode)
                 {
-                    hightQualityMode = value;
+                    highQualityMode = value;
                     if (IsHandleCreated)
                         Invalidate();
                 }

@@ -617,24 +617,24 @@ namespace HMI.Controls
                     state = TrackBarThumbState.Disabled;
                 }
 
-                var x2 = new Rectangle((int)x - (margin / 2), 0, margin, size);
+                var thumbBounds = new Rectangle((int)x - (margin / 2), 0, margin, size);
 
                 if (orientation == System.Windows.Forms.Orientation.Vertical)
                 {
-                    x2 = new Rectangle(0, (int)x - (margin / 2), size, margin);
+                    thumbBounds = new Rectangle(0, (int)x - (margin / 2), size, margin);
                 }
 
                 if (Minimum == Maximum)
                 {
-                    x2 = new Rectangle(0, 0, margin, size);
+                    thumbBounds = new Rectangle(0, 0, margin, size);
 
                     if (orientation == System.Windows.Forms.Orientation.Vertical)
                     {
-                        x2 = new Rectangle(0, 0, size, margin);
+                        thumbBounds = new Rectangle(0, 0, size, margin);
                     }
                 }
 
-                DrawThumbElement(e, x2, this.TopPointing, orientation, state);
+                DrawThumbElement(e, thumbBounds, this.TopPointing, orientation, state);
             }
 
             private void DrawThumbElement(PaintEventArgs e, Rectangle position, bool isTopPointing, System.Windows.Forms.Orientation orientation, System.Windows.Forms.VisualStyles.TrackBarThumbState state)

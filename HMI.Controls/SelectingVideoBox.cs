@@ -358,23 +358,23 @@ namespace HMI.Controls
             {
                 base.AddAdornerRectangle(right, top, lineWidth, bottom - top, markerLineColor);
             }
-            MarkerParts markerParts = MarkerParts.Left | MarkerParts.Top;
-            if ((this.markerParts & markerParts) == markerParts)
+            MarkerParts cornerParts = MarkerParts.Left | MarkerParts.Top;
+            if ((this.markerParts & cornerParts) == cornerParts)
             {
                 RenderMarkerSquare(left, top, -1, -1);
             }
-            markerParts = (MarkerParts.Right | MarkerParts.Top);
-            if ((this.markerParts & markerParts) == markerParts)
+            cornerParts = (MarkerParts.Right | MarkerParts.Top);
+            if ((this.markerParts & cornerParts) == cornerParts)
             {
                 RenderMarkerSquare(right, top, 1, -1);
             }
-            markerParts = (MarkerParts.Left | MarkerParts.Bottom);
-            if ((this.markerParts & markerParts) == markerParts)
+            cornerParts = (MarkerParts.Left | MarkerParts.Bottom);
+            if ((this.markerParts & cornerParts) == cornerParts)
             {
                 RenderMarkerSquare(left, bottom, -1, 1);
             }
-            markerParts = (MarkerParts.Right | MarkerParts.Bottom);
-            if ((this.markerParts & markerParts) == markerParts)
+            cornerParts = (MarkerParts.Right | MarkerParts.Bottom);
+            if ((this.markerParts & cornerParts) == cornerParts)
             {
                 RenderMarkerSquare(right, bottom, 1, 1);
             }

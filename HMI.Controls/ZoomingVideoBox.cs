@@ -26,7 +26,7 @@ namespace HMI.Controls
         private Point prevMouseMovePos = new Point(-1, -1);
 
         private ContextMenuStrip contextMenu = null;
-        private ToolStripMenuItem zoomToFiltMenuItem;
+        private ToolStripMenuItem zoomToFitMenuItem;
         private ToolStripMenuItem zoomToSizeMenuItem;
 
         private Cursor openHandCursor = null;
@@ -90,12 +90,12 @@ namespace HMI.Controls
                 contextMenu.Items.Add("-");
                 zoomToSizeMenuItem = new ToolStripMenuItem(LocalizationManager.GetString("VideoBox.ZoomToSize"), null, ContextMenu_ZoomToOriginalSize);
                 contextMenu.Items.Add(zoomToSizeMenuItem);
-                zoomToFiltMenuItem = new ToolStripMenuItem(LocalizationManager.GetString("VideoBox.ZoomToFit"), null, ContextMenu_ZoomToFit);
-                contextMenu.Items.Add(zoomToFiltMenuItem);
+                zoomToFitMenuItem = new ToolStripMenuItem(LocalizationManager.GetString("VideoBox.ZoomToFit"), null, ContextMenu_ZoomToFit);
+                contextMenu.Items.Add(zoomToFitMenuItem);
             }
 
             zoomToSizeMenuItem.Checked = (SizeMode == VideoBoxBase.ZoomingVideoBoxMode.OriginalSize);
-            zoomToFiltMenuItem.Checked = (SizeMode == VideoBoxBase.ZoomingVideoBoxMode.FitToWindow);
+            zoomToFitMenuItem.Checked = (SizeMode == VideoBoxBase.ZoomingVideoBoxMode.FitToWindow);
 
             contextMenu.Show(this, location);
         }
