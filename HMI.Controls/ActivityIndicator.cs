@@ -251,8 +251,7 @@ namespace HMI.Controls
             int frameNo = 0;
             if (!DesignMode)
             {
-                long currentTime = lastAnimationTime;
-                int timeMod = (int)(Environment.TickCount - currentTime) % 1400;
+                int timeMod = (int)(Environment.TickCount - lastAnimationTime) % 1400;
                 timeMod = (int)(timeMod / animationSpeed);
                 frameNo = recordingAnimationFrameEndTimes.Length;
                 for (int i = 0; i < recordingAnimationFrameEndTimes.Length; i++)

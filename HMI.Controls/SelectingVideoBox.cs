@@ -669,8 +669,7 @@ namespace HMI.Controls
             }
             else
             {
-                Rectangle newRectangleFromPoint = GetNewRectangleFromPoint(e.Location);
-                RenderMarkerRect(RectToControlSpace(newRectangleFromPoint));
+                RenderMarkerRect(RectToControlSpace(GetNewRectangleFromPoint(e.Location)));
                 Invalidate();
             }
         }
@@ -923,13 +922,13 @@ namespace HMI.Controls
             {
                 if (base.DesignMode)
                 {
-                    if (!(baseRect == Rectangle.Empty))
+                    if (baseRect != Rectangle.Empty)
                     {
                         return baseRect;
                     }
                     return null;
                 }
-                if (!(effectiveRect == Rectangle.Empty))
+                if (effectiveRect != Rectangle.Empty)
                 {
                     return effectiveRect;
                 }
@@ -979,7 +978,7 @@ namespace HMI.Controls
 
         bool IBooleanSourceControl.GetValue()
         {
-            return !(effectiveRect == Rectangle.Empty);
+            return effectiveRect != Rectangle.Empty;
         }
 
         string IValueSourceControl.GetValue()

@@ -1016,7 +1016,7 @@ namespace HMI.Controls
                     }
                     else if (mouseToolMode == ToolType.Pan)
                     {
-                        float moveDist = viewDist / (float)DefaultEyePosDist * speedMult;
+                        float moveDist = viewDist / DefaultEyePosDist * speedMult;
                         float dXUnscaled = dX * -moveDist;
                         float dYUnscaled = dY * moveDist;
                         float dZUnscaled = 0;

@@ -72,8 +72,7 @@ namespace HMI.Controls
         protected override void OnCreateControl()
         {
             base.OnCreateControl();
-            ZoomingVideoBoxSizeMode sizeMode = startupMode;
-            if (sizeMode == ZoomingVideoBoxSizeMode.FitToWindow)
+            if (startupMode == ZoomingVideoBoxSizeMode.FitToWindow)
                 SizeMode = VideoBoxBase.ZoomingVideoBoxMode.FitToWindow;
             else
                 SizeMode = VideoBoxBase.ZoomingVideoBoxMode.OriginalSize;

@@ -44,7 +44,7 @@ namespace HMI
                 case Amr.TypeKind.Int: return new Amr.IntType(hasMin ? (int)min : System.Int32.MinValue, hasMax ? (int)max : System.Int32.MaxValue);
                 case Amr.TypeKind.Float: return new Amr.FloatType(hasMin ? (float)min : System.Single.NegativeInfinity, hasMax ? (float)max : System.Single.PositiveInfinity);
                 case Amr.TypeKind.Long: return new Amr.LongType(hasMin ? (long)min : System.Int64.MinValue, hasMax ? (long)max : System.Int64.MaxValue);
-                case Amr.TypeKind.Double: return new Amr.DoubleType(hasMin ? (double)min : System.Double.NegativeInfinity, hasMax ? (double)max : System.Double.PositiveInfinity);
+                case Amr.TypeKind.Double: return new Amr.DoubleType(hasMin ? min : System.Double.NegativeInfinity, hasMax ? max : System.Double.PositiveInfinity);
             }
             return type;
         }
