@@ -478,12 +478,12 @@ namespace HMI.Controls
                 double largeScaleAngStep = 270.0 / ((double)range / (double)largeScale);
                 while (smallPoints > maxSmallScalePoints)
                 {
-                    smallPoints /= 2;
+                    smallPoints = (smallPoints - 1) / 2 + 1;
                     smallDiv *= 2;
                 }
                 while (largePoints > maxLargeScalePoints)
                 {
-                    largePoints /= 2;
+                    largePoints = (largePoints - 1) / 2 + 1;
                     largeDiv *= 2;
                 }
 
@@ -634,6 +634,20 @@ namespace HMI.Controls
                     g.DrawRectangle(pen, 0, 0, Width - 1, Height - 1);
                 }
             }
+        }
+
+        /// <summary>
+        /// Releases the cached board image.
+        /// </summary>
+        /// <param name="disposing">true to release both managed and unmanaged resources; false to release only unmanaged resources.</param>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && boardImage != null)
+            {
+                boardImage.Dispose();
+                boardImage = null;
+            }
+            base.Dispose(disposing);
         }
         #endregion
     }

@@ -134,7 +134,8 @@ namespace HMI.Controls
                 {
                     return 1; // Ringbereich 2 umschließt Ringbereich 1 und ist größer
                 }
-                return v1.colorIndex.CompareTo(v2.colorIndex);
+                int bySize = (v2.end - v2.start).CompareTo(v1.end - v1.start);
+                return bySize != 0 ? bySize : v1.colorIndex.CompareTo(v2.colorIndex);
             });
 
             for (int i = 0; i < markings.Length; i++)

@@ -209,7 +209,7 @@ namespace HMI.Controls
 			if (snapToScale && scaleChange >= 1 && decimal.Truncate(scaleChange) == scaleChange && decimal.Truncate(minimum) == minimum)
 				return value.ToString("N0");
 
-			decimal dist = maximum - minimum;
+			decimal dist = Math.Abs(maximum - minimum);
 			if (dist >= 1000)
 			{
 				return value.ToString("N0");
@@ -1048,7 +1048,7 @@ namespace HMI.Controls
 					double totw = 0f;
 					for (int i = 0; i <= nmb; i++)
 					{
-						decimal scaleV = Math.Min(maximum, minimum + (i * fontUnit * revert));
+						decimal scaleV = Math.Min(dist, i * fontUnit) * revert + minimum;
 						totw += g.MeasureString(scaleV.ToString("0.###"), scaleFont).Width;
 					}
 

@@ -75,8 +75,8 @@ namespace HMI.Controls
         private bool enableManualZoomChange = true;
         private bool enableProbe = false;
         private bool profileLayoutValid = false;
-        private string horizontalName = string.Empty;
-        private string verticalName = string.Empty;
+        private string horizontalName;
+        private string verticalName;
         private double dataDomainStart;
         private double dataSpan;
         private int chartWidth;

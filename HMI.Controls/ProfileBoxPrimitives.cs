@@ -468,8 +468,8 @@ namespace HMI.Controls
 		public Pen CreatePen(Color color, float width)
 		{
 			float csize = 1.8f * width * DpiHelper.RelativeDPI;
-			AdjustableArrowCap arrowCap = new AdjustableArrowCap(csize, csize);
-			return new Pen(color, width) { EndCap = LineCap.Custom, CustomEndCap = arrowCap };
+			using (AdjustableArrowCap arrowCap = new AdjustableArrowCap(csize, csize))
+				return new Pen(color, width) { EndCap = LineCap.Custom, CustomEndCap = arrowCap };
 		}
 
 		public double DomainBegin

@@ -40,7 +40,7 @@ namespace HMI.Controls
             SuspendLayout();
 
             int height = upperTrack.Height + bottomTrack.Height + progress.Height;
-            Size = new Size(200, height).Rescale();
+            Size = new Size(200.Rescale(), height);
             MinimumSize = new Size(20.Rescale(), height);
             MaximumSize = new Size(0, height);
 
@@ -276,14 +276,14 @@ namespace HMI.Controls
                     int height = (upperTrack.Height + bottomTrack.Height) + progress.Height;
                     MinimumSize = new Size(20.Rescale(), height);
                     MaximumSize = new Size(0, height);
-                    Size = new Size(200, height).Rescale();
+                    Size = new Size(200.Rescale(), height);
                 }
                 else
                 {
                     int width = (upperTrack.Width + bottomTrack.Width) + progress.Width;
                     MinimumSize = new Size(width, 20.Rescale());
                     MaximumSize = new Size(width, 0);
-                    Size = new Size(width, 200).Rescale();
+                    Size = new Size(width, 200.Rescale());
                 }
 
                 if (orientation == System.Windows.Forms.Orientation.Horizontal)
@@ -337,7 +337,7 @@ namespace HMI.Controls
                         throw new ArgumentOutOfRangeException();
                 }
 
-                Invalidate();
+                Invalidate(true);
             }
         }
 
@@ -708,6 +708,7 @@ namespace HMI.Controls
 
                     path.AddPolygon(new[] { p0, p1, p2, p3, p4 });
                     path.Transform(matrix);
+                    matrix.Dispose();
                     g.FillPath(thumbBrush, path);
                 }
 
@@ -953,6 +954,15 @@ namespace HMI.Controls
                 {
                     selected = false;
                     Invalidate();
+                }
+            }
+
+            protected override void Dispose(bool disposing)
+            {
+                base.Dispose(disposing);
+                if (disposing)
+                {
+                    thumbBrush?.Dispose();
                 }
             }
         }

@@ -125,6 +125,13 @@ namespace HMI.Tests
         }
 
         [Fact]
+        public void ScaleEndsAtMaximumWhenItsStepsAreThinnedOut()
+        {
+            using (var indicator = new AnalogIndicator { LargeScale = 2.5m })
+                Assert.True(Ui.Count(Ui.Draw(indicator), new Rectangle(157, 157, 6, 6), c => c.GetBrightness() < 0.2f) > 3);
+        }
+
+        [Fact]
         public void BadSettingsAreRefusedWithTheirMessages()
         {
             using (var indicator = new AnalogIndicator())
@@ -154,6 +161,11 @@ namespace HMI.Tests
                 indicator.RedColorMinimum = 90;
                 indicator.YellowColorMaximum = 90;
                 Assert.Equal(Color.FromArgb(235, 225, 0).ToArgb(), Ui.Draw(indicator).GetPixel(194, 100).ToArgb());
+                indicator.RedColorMinimum = 0;
+                indicator.GreenColorMinimum = 40;
+                indicator.YellowColorMinimum = 45;
+                indicator.YellowColorMaximum = 120;
+                Assert.Equal(Color.Green.ToArgb(), Ui.Draw(indicator).GetPixel(87, 8).ToArgb());
             }
         }
     }

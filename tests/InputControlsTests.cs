@@ -38,6 +38,24 @@ namespace HMI.Tests
         }
 
         [Fact]
+        public void ReversedRangeIsFormattedAndLabelledAsTheForwardOne()
+        {
+            using (var forward = new Knob { ShowNumbers = true, Maximum = 10000, NumberChange = 2000, Value = 50 })
+            using (var reversed = new Knob { ShowNumbers = true, NumberChange = 2000 })
+            {
+                reversed.BeginInit();
+                reversed.Minimum = 10000;
+                reversed.Maximum = 0;
+                reversed.EndInit();
+                reversed.Value = 50;
+                Assert.Equal(((IValueSourceControl)forward).GetValue(), ((IValueSourceControl)reversed).GetValue());
+                Ui.Draw(forward).Dispose();
+                Ui.Draw(reversed).Dispose();
+                Assert.Equal(Ui.Field<Font>(forward, "scaleFont").Size, Ui.Field<Font>(reversed, "scaleFont").Size);
+            }
+        }
+
+        [Fact]
         public void SnapToScaleRoundsDownToTheScaleAndWhileTurning()
         {
             using (var knob = new Knob { ScaleChange = 25 })
@@ -82,6 +100,19 @@ namespace HMI.Tests
                 Assert.Equal(1, t1Changes);
                 Ui.Drag(lower, new Point(150, 5), new Point(0, 5));
                 Assert.Equal(bar.T1, bar.T2);
+            }
+        }
+
+        [Fact]
+        public void TickStyleRepaintsTheTracks()
+        {
+            var bar = new RangeTrackbar();
+            using (Ui.Show(bar))
+            {
+                int repaints = 0;
+                bar.Controls[2].Invalidated += (s, e) => repaints++;
+                bar.TickStyle = TickStyle.None;
+                Assert.True(repaints > 0);
             }
         }
 

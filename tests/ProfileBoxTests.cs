@@ -83,6 +83,23 @@ namespace HMI.Tests
         }
 
         [Fact]
+        public void AxisNamesTakeRoomOnlyWhenSet()
+        {
+            using (var box = new ProfileBox())
+            {
+                box.CreateControl();
+                Rectangle chart = Ui.Field<Rectangle>(box, "chartAreaRect");
+                box.HorizontalAxisName = "Position";
+                box.VerticalAxisName = "Height";
+                Rectangle named = Ui.Field<Rectangle>(box, "chartAreaRect");
+                Assert.True(named.Height < chart.Height && named.Width < chart.Width);
+                box.HorizontalAxisName = "";
+                box.VerticalAxisName = " ";
+                Assert.Equal(chart, Ui.Field<Rectangle>(box, "chartAreaRect"));
+            }
+        }
+
+        [Fact]
         public void VerticalAxisKeepsMinimumBelowMaximum()
         {
             using (var box = new ProfileBox())
